@@ -1,0 +1,67 @@
+/*
+ * Runs the loader as a caller does. The keys and type names are learned at run time from the
+ * loader's own table; one key gets a plugin library written into the base folder before the
+ * first Create, the other is left without one.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Reflection.Emit;
+using Common.Utils;
+using Xunit;
+
+namespace Tests
+{
+    public class PluginBase
+    {
+        public List<object> Arguments;
+
+        public PluginBase(List<object> arguments)
+        {
+            Arguments = arguments;
+        }
+    }
+
+    public class PluginLoaderTests
+    {
+        private static readonly PluginLoader<PluginBase> Loader = PluginLoader<PluginBase>.GetInstance();
+        private static readonly DictionaryEntry[] Table = typeof(PluginLoader<PluginBase>)
+            .GetField("hs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) is Hashtable hs
+            ? hs.Cast<DictionaryEntry>().OrderBy(e => e.Key.ToString()).ToArray() : null;
+
+        static PluginLoaderTests()
+        {
+            var builder = new PersistedAssemblyBuilder(new AssemblyName("TestPlugin"), typeof(object).Assembly);
+            var type = builder.DefineDynamicModule("TestPlugin")
+                .DefineType("Plugins." + Table[0].Value, TypeAttributes.Public, typeof(PluginBase));
+            var parameters = new[] { typeof(List<object>) };
+            var il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, parameters).GetILGenerator();
+            il.Emit(OpCodes.Ldarg_0);
+            il.Emit(OpCodes.Ldarg_1);
+            il.Emit(OpCodes.Call, typeof(PluginBase).GetConstructor(parameters));
+            il.Emit(OpCodes.Ret);
+            type.CreateType();
+            builder.Save(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestPlugin.dll"));
+        }
+
+        [Fact]
+        public void CreateBuildsTheMappedTypeWithTheArguments()
+        {
+            var arguments = new List<object> { "a", 1 };
+
+            PluginBase plugin = Loader.Create(Table[0].Key.ToString(), arguments);
+
+            Assert.Equal(Table[0].Value.ToString(), plugin.GetType().Name);
+            Assert.Same(arguments, plugin.Arguments);
+        }
+
+        [Fact]
+        public void CreateReturnsNullWhenNoLibraryHoldsTheType()
+        {
+            Assert.Null(Loader.Create(Table[1].Key.ToString(), new List<object>()));
+        }
+    }
+}
