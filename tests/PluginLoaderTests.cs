@@ -28,9 +28,10 @@ namespace Tests
     public class PluginLoaderTests
     {
         private static readonly PluginLoader<PluginBase> Loader = PluginLoader<PluginBase>.GetInstance();
-        private static readonly DictionaryEntry[] Table = typeof(PluginLoader<PluginBase>)
-            .GetField("hs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null) is Hashtable hs
-            ? hs.Cast<DictionaryEntry>().OrderBy(e => e.Key.ToString()).ToArray() : null;
+        // Read after GetInstance above, which builds the table.
+        private static readonly DictionaryEntry[] Table = ((Hashtable)typeof(PluginLoader<PluginBase>)
+            .GetField("hs", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            .Cast<DictionaryEntry>().OrderBy(e => e.Key.ToString()).ToArray();
 
         static PluginLoaderTests()
         {
