@@ -1,7 +1,8 @@
 /*
  * Runs the loader as a caller does. The keys and type names are learned at run time from the
  * loader's own table; one key gets a plugin library written into the base folder before the
- * first Create, the other is left without one.
+ * first Create, the other is left without one. The folder also gets a non-managed .dll, which Create
+ * must pass over.
  */
 using System;
 using System.Collections;
@@ -46,6 +47,8 @@ namespace Tests
             il.Emit(OpCodes.Ret);
             type.CreateType();
             builder.Save(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestPlugin.dll"));
+
+            File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Native.dll"), new byte[] { 0x7F, 0x45, 0x4C, 0x46 });
         }
 
         [Fact]

@@ -62,11 +62,16 @@ namespace Common.Utils
                 {
                     if (Path.GetExtension(files[i]).IndexOf(Licensing.LicenseGuard.DecodeBase64Unicode("bABsAA==")) != -1)
                     {
+                        try
+                        {
+                            Assembly asm = Assembly.LoadFrom(files[i]);
 
-                        Assembly asm = Assembly.LoadFrom(files[i]);
-
-                        AssemblyList.Add(asm);
-
+                            AssemblyList.Add(asm);
+                        }
+                        catch (BadImageFormatException)
+                        {
+                            // A native library with the same extension is not an assembly; skip it.
+                        }
                     }
                 }
             }
