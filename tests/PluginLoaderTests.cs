@@ -1,8 +1,8 @@
 /*
  * Runs the loader as a caller does. The keys and type names are learned at run time from the
  * loader's own table; one key gets a plugin library written into the base folder before the
- * first Create, the other is left without one. The folder also gets a non-managed .dll, which Create
- * must pass over.
+ * first Create, the other is left without one. The folder also gets a non-managed .dll and a
+ * library whose base type lies in a library that is missing, which Create must pass over.
  */
 using System;
 using System.Collections;
@@ -49,6 +49,12 @@ namespace Tests
             builder.Save(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "TestPlugin.dll"));
 
             File.WriteAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Native.dll"), new byte[] { 0x7F, 0x45, 0x4C, 0x46 });
+            var missing = new PersistedAssemblyBuilder(new AssemblyName("Missing"), typeof(object).Assembly)
+                .DefineDynamicModule("Missing").DefineType("Missing.Base", TypeAttributes.Public);
+            missing.CreateType();
+            var broken = new PersistedAssemblyBuilder(new AssemblyName("Broken"), typeof(object).Assembly);
+            broken.DefineDynamicModule("Broken").DefineType("Broken.Derived", TypeAttributes.Public, missing).CreateType();
+            broken.Save(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Broken.dll"));
         }
 
         [Fact]

@@ -89,7 +89,16 @@ namespace Common.Utils
                     if (flag)
                         break;
 
-                    Type[] types = AssemblyList[i].GetTypes();
+                    Type[] types;
+                    try
+                    {
+                        types = AssemblyList[i].GetTypes();
+                    }
+                    catch (ReflectionTypeLoadException e)
+                    {
+                        // A type whose dependency is missing can't load; search the ones that did.
+                        types = Array.FindAll(e.Types, t => t != null);
+                    }
                     for (int j = 0; j < types.Length; j++)
                     {
                         // Compares the text after the last separator with the mapped name; with no
