@@ -17,7 +17,7 @@ namespace Common.Utils
     /// </summary>
     public class PluginLoader<T>
     {
-        private static PluginLoader<T> _fc;
+        private static PluginLoader<T> _instance;
         /// <summary>
         /// Maps the key passed to Create to the short type name that is searched for.
         /// </summary>
@@ -27,22 +27,22 @@ namespace Common.Utils
 
         static PluginLoader()
         {
-            _fc = null;
+            _instance = null;
             hs = null;
             AssemblyList = null;
         }
 
         public static PluginLoader<T> GetInstance()
         {
-            Hs();
-            return _fc;
+            EnsureInstance();
+            return _instance;
         }
 
-        private static void Hs()
+        private static void EnsureInstance()
         {
-            if (_fc == null)
+            if (_instance == null)
             {
-                _fc = new PluginLoader<T>();
+                _instance = new PluginLoader<T>();
                 AssemblyList = new List<Assembly>();
                 hs = new System.Collections.Hashtable();
                 hs[Licensing.LicenseGuard.DecodeBase64Unicode("MgA=")] = Licensing.LicenseGuard.DecodeBase64Unicode("QQBoAFMAZQByAHYAaQBjAGUA");
