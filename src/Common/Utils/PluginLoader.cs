@@ -50,7 +50,7 @@ namespace Common.Utils
             }
         }
 
-        public T Create(string Nm, List<object> BackupArguments)
+        public T Create(string key, List<object> argumentList)
         {
             // The folder is scanned only while the list is empty, so later calls reuse the cached
             // assemblies.
@@ -104,7 +104,7 @@ namespace Common.Utils
                         // Compares the text after the last separator with the mapped name; with no
                         // separator LastIndexOf gives -1, so the whole name is compared. The first
                         // match in load order wins.
-                        if (types[j].FullName.Substring(types[j].FullName.LastIndexOf(Licensing.LicenseGuard.DecodeBase64Unicode("LgA=")) + 1) == hs[Nm].ToString())
+                        if (types[j].FullName.Substring(types[j].FullName.LastIndexOf(Licensing.LicenseGuard.DecodeBase64Unicode("LgA=")) + 1) == hs[key].ToString())
                         {
                             assembly = AssemblyList[i];
                             nObject = types[j].FullName;
@@ -117,7 +117,7 @@ namespace Common.Utils
                 {
                     Type type = assembly.GetType(nObject);
                     object[] parameters = new object[1];
-                    parameters[0] = BackupArguments;
+                    parameters[0] = argumentList;
                     // The type needs a constructor whose only parameter is the argument list, and
                     // the instance must cast to T, or this throws.
                     return (T)Activator.CreateInstance(type, parameters);
